@@ -167,14 +167,14 @@ namespace Galretia.PhoenixTakeOff.LicensingCommon
                     return true;
                 }
                 LicenseValidationRequestInfo requestInfo = CreateRequestInfo(false);
-                bool b = SecureLicenseManager.Deactivate(secureLicense, this, null, requestInfo);
-                if (b)
+                bool deactivated = SecureLicenseManager.Deactivate(secureLicense, this, null, requestInfo);
+                if (deactivated)
                 {
                     // Clear is called only after a successful deactivation, so a failure keeps the
                     // held licence.
                     Clear();
                 }
-                return b;
+                return deactivated;
             }
         }
         /// <summary>
@@ -215,11 +215,10 @@ namespace Galretia.PhoenixTakeOff.LicensingCommon
         }
         private LicenseValidationRequestInfo CreateRequestInfo(bool dontShowForms)
         {
-            LicenseValidationRequestInfo result = new LicenseValidationRequestInfo
+            return new LicenseValidationRequestInfo
             {
                 DontShowForms = dontShowForms
             };
-            return result;
         }
         private static LicenseEdition GetEdition(SecureLicense license)
         {
@@ -343,8 +342,8 @@ namespace Galretia.PhoenixTakeOff.LicensingCommon
             {
                 // Terminal Services editions call the instance count "Shared Instances"; every
                 // other edition calls it "Client Licenses".
-                string text = LicenseEditionExtension.IsTerminalServices(edition) ? "Shared Instances" : "Client Licenses";
-                stringBuilder.AppendFormat("{0}: {1}", text, AppLimit.AllowedInstances);
+                string instancesLabel = LicenseEditionExtension.IsTerminalServices(edition) ? "Shared Instances" : "Client Licenses";
+                stringBuilder.AppendFormat("{0}: {1}", instancesLabel, AppLimit.AllowedInstances);
                 stringBuilder.AppendLine();
             }
             return stringBuilder.ToString();
@@ -377,8 +376,8 @@ namespace Galretia.PhoenixTakeOff.LicensingCommon
             TimeMonitor timeMonitor = timeLimit.GetTimeMonitor();
             // One is added so that a partial day left counts as a day; with 4 days and 3 hours
             // remaining this shows 5.
-            int num = timeMonitor.TimeRemaining.Days + 1;
-            string optionalInfo = string.Format("{0} / {1} days left", num, timeInDays);
+            int daysLeft = timeMonitor.TimeRemaining.Days + 1;
+            string optionalInfo = string.Format("{0} / {1} days left", daysLeft, timeInDays);
             return FormatOptionalInfo(optionalInfo);
         }
         /// <summary>
